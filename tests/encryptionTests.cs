@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace internetBlocker.Tests
@@ -35,6 +36,16 @@ namespace internetBlocker.Tests
             string key = encryption.GenerateKey();
             Assert.Equal(8, key.Length);
             Assert.NotEqual(key, encryption.GenerateKey());
+        }
+
+        [Fact]
+        public void ZeroMemoryWipesOnlyTheFirstBytes()
+        {
+            byte[] buffer = { 9, 9, 9, 9, 9, 9 };
+            GCHandle handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            encryption.ZeroMemory(handle.AddrOfPinnedObject(), 4);
+            handle.Free();
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 9, 9 }, buffer);
         }
     }
 }
