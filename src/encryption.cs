@@ -95,7 +95,6 @@ namespace internetBlocker
                 }
                 PasswordDeriveBytes key = new PasswordDeriveBytes(pass, keySalt);
                 Rijndael rijndael = Rijndael.Create();
-                rijndael.Padding = PaddingMode.None;
                 rijndael.Key = key.GetBytes(0x20);
                 rijndael.IV = key.GetBytes(0x10);
                 using (FileStream fileStream = new FileStream(fileOut, FileMode.Create, FileAccess.Write))

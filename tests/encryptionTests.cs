@@ -31,6 +31,16 @@ namespace internetBlocker.Tests
         }
 
         [Fact]
+        public void FileRoundTripsThroughFile()
+        {
+            Directory.CreateDirectory(Form1.myFirstWebBrowserFilePath);
+            File.WriteAllText(Form1.myFirstWebBrowserFilePath + "plain.txt", "example.com\r\nexample.org\n");
+            encryption.encryptFileToFile("plain.txt", "cipher.dat", "secret", salt);
+            encryption.decryptFileToFile("cipher.dat", "back.txt", "secret", salt);
+            Assert.Equal(File.ReadAllBytes(Form1.myFirstWebBrowserFilePath + "plain.txt"), File.ReadAllBytes(Form1.myFirstWebBrowserFilePath + "back.txt"));
+        }
+
+        [Fact]
         public void GenerateKeyGivesAFreshEightCharacterKey()
         {
             string key = encryption.GenerateKey();
