@@ -16,7 +16,7 @@ namespace internetBlocker
         {
             
             DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DES.Create();
-            return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
+            return Encoding.GetEncoding("ISO-8859-1").GetString(desCrypto.Key);
         }
         public static void encryptFileToFile(string fileIn, string fileOut, string pass, byte[] keySalt)
         {

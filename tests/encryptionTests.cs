@@ -46,6 +46,7 @@ namespace internetBlocker.Tests
             string key = encryption.GenerateKey();
             Assert.Equal(8, key.Length);
             Assert.NotEqual(key, encryption.GenerateKey());
+            Assert.Contains(key + encryption.GenerateKey() + encryption.GenerateKey() + encryption.GenerateKey(), c => c > 127);
         }
 
         [Fact]
