@@ -147,7 +147,7 @@ namespace internetBlocker
                 rijndael.IV = key.GetBytes(0x10);
                 using (FileStream fileStream = new FileStream(fileOut, FileMode.Create, FileAccess.Write))
                 {
-                    ASCIIEncoding ae = new ASCIIEncoding();
+                    UTF8Encoding ae = new UTF8Encoding();
                     byte[] uc = ae.GetBytes(input);
                     using (MemoryStream fileStreamInput = new MemoryStream(uc))
                     {
@@ -178,7 +178,7 @@ namespace internetBlocker
         }
         public static string decryptFileToString(string fileIn, string pass, byte[] keySalt)
         {
-            ASCIIEncoding ae = new ASCIIEncoding();
+            UTF8Encoding ae = new UTF8Encoding();
             byte[] data = new byte[0];
             try
             {
