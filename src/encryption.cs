@@ -15,7 +15,7 @@ namespace internetBlocker
         public static string GenerateKey()
         {
             
-            DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DES.Create();
+            DES desCrypto = DES.Create();
             return Encoding.GetEncoding("ISO-8859-1").GetString(desCrypto.Key);
         }
         public static void encryptFileToFile(string fileIn, string fileOut, string pass, byte[] keySalt)
