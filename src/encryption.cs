@@ -147,9 +147,9 @@ namespace internetBlocker
                 rijndael.IV = key.GetBytes(0x10);
                 using (FileStream fileStream = new FileStream(fileOut, FileMode.Create, FileAccess.Write))
                 {
-                    UTF8Encoding ae = new UTF8Encoding();
-                    byte[] uc = ae.GetBytes(input);
-                    using (MemoryStream fileStreamInput = new MemoryStream(uc))
+                    UTF8Encoding encoding = new UTF8Encoding();
+                    byte[] inputBytes = encoding.GetBytes(input);
+                    using (MemoryStream fileStreamInput = new MemoryStream(inputBytes))
                     {
                         using (BinaryReader binReader = new BinaryReader(fileStreamInput, System.Text.Encoding.Default))
                         {
@@ -178,7 +178,7 @@ namespace internetBlocker
         }
         public static string decryptFileToString(string fileIn, string pass, byte[] keySalt)
         {
-            UTF8Encoding ae = new UTF8Encoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             byte[] data = new byte[0];
             try
             {
@@ -219,12 +219,12 @@ namespace internetBlocker
                         fileStreamInput.Close();
                     }   
                 }
-                return ae.GetString(data).Replace("\0", "").Replace("\f", "").Replace("\n", "").Replace("\r", "").Replace("\t", "");
+                return encoding.GetString(data).Replace("\0", "").Replace("\f", "").Replace("\n", "").Replace("\r", "").Replace("\t", "");
             }
             catch (System.Exception e)
             {
                 if (Form1.debugging) MessageBox.Show("Error: " + e.Message + " Stack: " + e.StackTrace + " Target: " + e.TargetSite);
-                return ae.GetString(data).Replace("\0", "").Replace("\f", "").Replace("\n", "").Replace("\r", "").Replace("\t", "");
+                return encoding.GetString(data).Replace("\0", "").Replace("\f", "").Replace("\n", "").Replace("\r", "").Replace("\t", "");
             }
         }
     }
